@@ -286,10 +286,10 @@ namespace RoROverhaul
             return false;
         }
         /// <summary>
-        /// Named Postfix_1, so Harmony does not treat it as a postfix. With the prefix returning
-        /// false, the stage-begin item handling does not run.
+        /// With the prefix returning false, the game's own grant is skipped and the monster team
+        /// inventory gets the evolution.cfg rolls instead.
         /// </summary>
-        private static void Postfix_1(ref int ___currentItemIterator, Inventory ___monsterTeamInventory)
+        private static void Postfix(ref int ___currentItemIterator, Inventory ___monsterTeamInventory)
         {
             SacrificeArt.instance.HandleSpawnNewItems(ref ___currentItemIterator, ___monsterTeamInventory);
         }
@@ -379,8 +379,8 @@ namespace RoROverhaul
         {
             if (NetworkServer.active)
             {
-                // "l" counts the team's Infusion items. Allies are only summoned while fewer are
-                // deployed than the owner has Beetle Glands.
+                // "l" counts the team's clovers, as in every other formula. Allies are only summoned
+                // while fewer are deployed than the owner has Beetle Glands.
                 int itemCount = __instance.inventory ? __instance.inventory.GetItemCount(RoR2Content.Items.BeetleGland) : 0;
                 if (itemCount > 0)
                 {
@@ -407,8 +407,8 @@ namespace RoROverhaul
                             if (gameObject)
                             {
                                 CharacterMaster component = gameObject.GetComponent<CharacterMaster>();
-                                CharacterAI.AIOwnership component2 = gameObject.GetComponent<CharacterAI.AIOwnership>();
-                                CharacterAI.BaseAI component3 = gameObject.GetComponent<CharacterAI.BaseAI>();
+                                RoR2.CharacterAI.AIOwnership component2 = gameObject.GetComponent<RoR2.CharacterAI.AIOwnership>();
+                                RoR2.CharacterAI.BaseAI component3 = gameObject.GetComponent<RoR2.CharacterAI.BaseAI>();
                                 if (component)
                                 {
                                     Dictionary<string, float> vars = new Dictionary<string, float>();
@@ -418,13 +418,13 @@ namespace RoROverhaul
                                     vars.Add("t", Run.instance.time);
                                     vars.Add("ft", Run.instance.fixedTime);
                                     vars.Add("n", num);
-                                    vars.Add("l", Util.GetItemCountForTeam(TeamIndex.Player, RoR2Content.Items.Infusion.itemIndex, true, true));
+                                    vars.Add("l", Util.GetItemCountForTeam(TeamIndex.Player, RoR2Content.Items.Clover.itemIndex, true, true));
                                     vars.Add("b", 10f);
-                                    // Damage boost uses the beetleHP formula and HP boost uses the
-                                    // beetleDmg formula, with "b" set to 10 and 30 respectively.
-                                    component.inventory.GiveItem(RoR2Content.Items.BoostDamage, Mathf.RoundToInt(SacrificeArt.instance.beetleHP.Evaluate(vars)));
+                                    // Damage boost uses the beetleDmg formula and HP boost uses the
+                                    // beetleHP formula, with "b" set to 10 and 30 respectively.
+                                    component.inventory.GiveItem(RoR2Content.Items.BoostDamage, Mathf.RoundToInt(SacrificeArt.instance.beetleDmg.Evaluate(vars)));
                                     vars["b"] = 30f;
-                                    component.inventory.GiveItem(RoR2Content.Items.BoostHp, Mathf.RoundToInt(SacrificeArt.instance.beetleDmg.Evaluate(vars)));
+                                    component.inventory.GiveItem(RoR2Content.Items.BoostHp, Mathf.RoundToInt(SacrificeArt.instance.beetleHP.Evaluate(vars)));
                                     vars["b"] = 0f;
                                     int n = Mathf.RoundToInt(SacrificeArt.instance.beetleOther.Evaluate(vars));
                                     // Random items are only given when the rounded formula result
@@ -497,7 +497,7 @@ namespace RoROverhaul
             {
                 // wasLucky is only set when the draw succeeds because of luck, that is, when it
                 // would have failed at luck 0. A draw of 0.15 at 10% is an example.
-                if (effectOriginMaster && bruh <= Mathf.Min(1f, Mathf.Max(0f, percentChance / 100f)))
+                if (effectOriginMaster && bruh > Mathf.Min(1f, Mathf.Max(0f, percentChance / 100f)))
                 {
                     GameObject bodyObject = effectOriginMaster.GetBodyObject();
                     if (bodyObject)

@@ -7,13 +7,7 @@ using RoR2;
 
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Rendering.PostProcessing;
-using HG;
-using UnityEngine.Events;
-using R2API.Networking.Interfaces;
 using System.Runtime.CompilerServices;
-using UnityEngine.SocialPlatforms.Impl;
-using EntityStates.Treebot.Weapon;
 
 namespace RoROverhaul
 {

@@ -168,6 +168,7 @@ namespace RoROverhaul
         {
 
             Dictionary<String, float> dict = getDictionary();
+            dict.Add("n", (float)Run.instance.stageClearCount);
             // A negative amount is clamped to 0. Because the loop test is <=, a CII of 0 still
             // gets one roll.
             int amt = Mathf.RoundToInt(Mathf.Max(0, (float)MIAmount.Evaluate(dict)));
@@ -265,7 +266,7 @@ namespace RoROverhaul
 
             dict["b"] = 40f;
 
-            Mathf.Max(0, Mathf.Min(500, (float) ConfigSpawn.maximumEnemiesOnTeam.Evaluate(dict)));
+            ConfigSpawn.NumOfEnemiesOnTeam = Mathf.RoundToInt(Mathf.Max(0, Mathf.Min(500, (float) ConfigSpawn.maximumEnemiesOnTeam.Evaluate(dict))));
         }
 
         //ArtifactOfSacrifice

@@ -12,7 +12,6 @@ using BepInEx;
 
 using BepInEx.Configuration;
 using RoR2.Artifacts;
-using UnityStandardAssets.Effects;
 using RoR2.CharacterAI;
 using System.Runtime.CompilerServices;
 
