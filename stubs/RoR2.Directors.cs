@@ -199,11 +199,12 @@ namespace RoR2
         public static ClassicStageInfo instance { get; private set; }
 
         public DirectorCardCategorySelection interactableCategories;
+        public int sceneDirectorInteractibleCredits;
 
         private void OnEnable() => instance = this;
     }
 
-    /// <summary>Populates the stage on the server: spends interactableCredit on cards of the generated selection.</summary>
+    /// <summary>Populates the stage on the server: spends the stage's interactable credit on cards of the generated selection.</summary>
     public class SceneDirector : MonoBehaviour
     {
         public int interactableCredit;
@@ -220,6 +221,7 @@ namespace RoR2
                 return;
             }
             rng = new Xoroshiro128Plus(RoR2Application.rng.nextUlong);
+            interactableCredit = ClassicStageInfo.instance.sceneDirectorInteractibleCredits;
             onPrePopulateSceneServer?.Invoke(this);
             WeightedSelection<DirectorCard> selection = GenerateInteractableCardSelection();
             while (selection.Count > 0)

@@ -218,18 +218,18 @@ namespace RoR2
 
         internal static UnityEngine.Object Find(string path)
         {
-            path = path.ToLowerInvariant();
+            string key = path.ToLowerInvariant();
             if (assets.Count == 0)
             {
                 Build();
             }
-            if (!assets.TryGetValue(path, out UnityEngine.Object asset) && path.StartsWith(Interactables))
+            if (!assets.TryGetValue(key, out UnityEngine.Object asset) && key.StartsWith(Interactables))
             {
                 GameObject interactable = new GameObject(path.Substring(Interactables.Length));
                 PurchaseInteraction purchase = interactable.Attach<PurchaseInteraction>();
                 purchase.cost = 25;
                 purchase.costType = CostTypeIndex.Money;
-                assets[path] = asset = interactable;
+                assets[key] = asset = interactable;
             }
             return asset;
         }

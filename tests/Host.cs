@@ -109,6 +109,31 @@ namespace RoROverhaul.Tests
             return master;
         }
 
+        public static DirectorCard Card(string resource, int cost, int weight)
+        {
+            SpawnCard card = ScriptableObject.CreateInstance<SpawnCard>();
+            card.name = resource;
+            card.prefab = Load<GameObject>("prefabs/networkedobjects/" + resource);
+            card.directorCreditCost = cost;
+            card.sendOverNetwork = true;
+            return new DirectorCard { spawnCard = card, selectionWeight = weight };
+        }
+
+        /// <summary>A stage whose scene director spends credit on the given cards, then the forced spawns run.</summary>
+        public static void Populate(int credit, float categoryWeight, params DirectorCard[] cards)
+        {
+            GameObject scene = new GameObject("SceneInfo");
+            ClassicStageInfo info = scene.AddComponent<ClassicStageInfo>();
+            info.sceneDirectorInteractibleCredits = credit;
+            info.interactableCategories = ScriptableObject.CreateInstance<DirectorCardCategorySelection>();
+            info.interactableCategories.categories = new[] { new DirectorCardCategorySelection.Category { name = "Interactables", cards = cards, selectionWeight = categoryWeight } };
+            scene.AddComponent<SceneDirector>();
+        }
+
+        public static void BeginStage() => new GameObject("Stage").AddComponent<Stage>();
+
+        public static List<CharacterMaster> Masters(TeamIndex team) => CharacterMaster.readOnlyInstancesList.Where(m => m.teamIndex == team).ToList();
+
         public static IEnumerable<T> Spawned<T>() where T : class => NetworkServer.objects.Where(o => o).Select(o => o.GetComponent<T>()).Where(c => c != null);
     }
 }
