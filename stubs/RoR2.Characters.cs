@@ -171,8 +171,8 @@ namespace RoR2
     public class DamageReport
     {
         public HealthComponent victim;
-        public CharacterBody victimBody, attackerBody;
-        public CharacterMaster victimMaster, attackerMaster;
+        public CharacterBody victimBody;
+        public CharacterMaster victimMaster;
         public TeamIndex victimTeamIndex, attackerTeamIndex = TeamIndex.None;
 
         public DamageReport(HealthComponent victim, CharacterBody attackerBody)
@@ -183,8 +183,6 @@ namespace RoR2
             victimTeamIndex = victimBody.teamComponent.teamIndex;
             if (attackerBody)
             {
-                this.attackerBody = attackerBody;
-                attackerMaster = attackerBody.master;
                 attackerTeamIndex = attackerBody.teamComponent.teamIndex;
             }
         }
@@ -329,8 +327,9 @@ namespace RoR2
         /// <summary>A participant without a body or farther than cutoffDistance leaves the choice.</summary>
         private void FixedUpdateServer()
         {
-            CharacterBody body = networkUIPromptController.currentParticipantMaster?.GetBody();
-            if (networkUIPromptController.currentParticipantMaster && (!body || (body.inputBank.aimOrigin - transform.position).sqrMagnitude > cutoffDistance * cutoffDistance))
+            CharacterMaster participant = networkUIPromptController.currentParticipantMaster;
+            CharacterBody body = participant ? participant.GetBody() : null;
+            if (participant && (!body || (body.inputBank.aimOrigin - transform.position).sqrMagnitude > cutoffDistance * cutoffDistance))
             {
                 networkUIPromptController.SetParticipantMaster(null);
             }

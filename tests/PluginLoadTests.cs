@@ -33,7 +33,8 @@ namespace RoROverhaul.Tests
             MethodBase titanSpawn = typeof(TeleporterInteraction.ChargingState).GetMethod("TrySpawnTitanGoldServer", BindingFlags.Instance | BindingFlags.NonPublic);
             Assert.Contains(titanSpawn, Harmony.GetAllPatchedMethods());
             Assert.Equal(20, Harmony.GetAllPatchedMethods().Count());
-            Assert.False(Util.CheckRoll(0f, 5f, null));
+            UnityEngine.Random.InitState(5);
+            Assert.All(Enumerable.Range(0, 20), _ => Assert.True(Util.CheckRoll(50f, 1000f, null)));
         }
     }
 }

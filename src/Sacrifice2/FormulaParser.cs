@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace Sacrifice2
@@ -73,49 +72,25 @@ namespace Sacrifice2
                 }
             }
 
-            public EvalNode Sum()
-            {
-                EvalNode left = Product();
-                while (true)
-                {
-                    EvalNode l = left;
-                    if (Take('+'))
-                    {
-                        EvalNode r = Product();
-                        left = new EvalNode(d => l.Evaluate(d) + r.Evaluate(d));
-                    }
-                    else if (Take('-'))
-                    {
-                        EvalNode r = Product();
-                        left = new EvalNode(d => l.Evaluate(d) - r.Evaluate(d));
-                    }
-                    else
-                    {
-                        return left;
-                    }
-                }
-            }
+            public EvalNode Sum() => LeftToRight(Product, '+', (a, b) => a + b, '-', (a, b) => a - b);
 
-            private EvalNode Product()
+            private EvalNode Product() => LeftToRight(Power, '*', (a, b) => a * b, '/', (a, b) => a / b);
+
+            /// <summary>
+            /// One level of two left-associative operators: a - b - c is (a - b) - c.
+            /// </summary>
+            private EvalNode LeftToRight(Func<EvalNode> operand, char first, Func<float, float, float> firstOp, char second, Func<float, float, float> secondOp)
             {
-                EvalNode left = Power();
+                EvalNode left = operand();
                 while (true)
                 {
-                    EvalNode l = left;
-                    if (Take('*'))
-                    {
-                        EvalNode r = Power();
-                        left = new EvalNode(d => l.Evaluate(d) * r.Evaluate(d));
-                    }
-                    else if (Take('/'))
-                    {
-                        EvalNode r = Power();
-                        left = new EvalNode(d => l.Evaluate(d) / r.Evaluate(d));
-                    }
-                    else
+                    Func<float, float, float> op = Take(first) ? firstOp : Take(second) ? secondOp : null;
+                    if (op == null)
                     {
                         return left;
                     }
+                    EvalNode l = left, r = operand();
+                    left = new EvalNode(d => op(l.Evaluate(d), r.Evaluate(d)));
                 }
             }
 
