@@ -41,8 +41,8 @@ namespace RoROverhaul.Tests
         public void SacrificeLeavesOutInteractablesWhoseWhitelistIsBelowOneHalf()
         {
             Host.NewRun();
-            Host.Populate(40, 1f, Host.Card("Chest1", 15, 1), Host.Card("Barrel1", 5, 1));
-            Assert.Contains(Host.Spawned<PurchaseInteraction>(), p => p.name == "Chest1(Clone)");
+            Host.Populate(40, 1f, Host.Card("Chest1", 15, 1));
+            Assert.Equal(2, Host.Spawned<PurchaseInteraction>().Count(p => p.name == "Chest1(Clone)"));
 
             Host.NewRun();
             Host.Artifact(Sacrifice, true);
