@@ -250,6 +250,7 @@ namespace RoR2
     /// <summary>
     /// Spawns its current monster card on the monster team around its target, at most
     /// maximumNumberToSpawnBeforeSkipping in a wave; a full wave fails one attempt and starts anew.
+    /// With no current card, it draws one from its monsterCards.
     /// </summary>
     public class CombatDirector : MonoBehaviour
     {
@@ -257,6 +258,7 @@ namespace RoR2
 
         public string customName = "";
         public DirectorCard currentMonsterCard;
+        public DirectorCardCategorySelection monsterCards;
         public GameObject currentSpawnTarget;
         public int maximumNumberToSpawnBeforeSkipping = 6;
         public bool targetPlayers = true, ignoreTeamSizeLimit, shouldSpawnOneWave, resetMonsterCardIfFailed = true;
@@ -298,6 +300,11 @@ namespace RoR2
 
         private bool AttemptSpawnOnTarget(Transform spawnTarget, DirectorPlacementRule.PlacementMode placementMode)
         {
+            if (currentMonsterCard == null && monsterCards)
+            {
+                WeightedSelection<DirectorCard> selection = monsterCards.GenerateDirectorCardWeightedSelection();
+                currentMonsterCard = selection.Count > 0 ? selection.Evaluate(rng.nextNormalizedFloat) : null;
+            }
             if (currentMonsterCard == null || spawnCountInCurrentWave >= maximumNumberToSpawnBeforeSkipping)
             {
                 spawnCountInCurrentWave = 0;

@@ -127,10 +127,15 @@ namespace UnityEngine
             return component;
         }
 
+        /// <summary>True while a component's constructor and field initializers run.</summary>
+        internal static bool constructing;
+
         /// <summary>Adds a component without running its messages, as a prefab asset holds it.</summary>
         internal T Attach<T>() where T : Component, new()
         {
-            T component = new T { gameObject = this };
+            T component;
+            constructing = true;
+            try { component = new T { gameObject = this }; } finally { constructing = false; }
             components.Add(component);
             return component;
         }
@@ -213,8 +218,10 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>Finds one of the game's assets by its path, case aside; null where there is none.</summary>
-        public static T Load<T>(string path) where T : Object => RoR2.GameAssets.Find(path) as T;
+        /// <summary>Finds one of the game's assets by its path, case aside; null where there is none. Like the engine, refuses a component's constructor.</summary>
+        public static T Load<T>(string path) where T : Object => GameObject.constructing
+            ? throw new InvalidOperationException("Load is not allowed to be called from a MonoBehaviour constructor (or instance field initializer), call it in Awake or Start instead.")
+            : RoR2.GameAssets.Find(path) as T;
     }
 
     public static class Debug

@@ -120,14 +120,14 @@ namespace RoROverhaul.Tests
         }
 
         /// <summary>A stage whose scene director spends credit on the given cards, then the forced spawns run.</summary>
-        public static void Populate(int credit, float categoryWeight, params DirectorCard[] cards)
+        public static SceneDirector Populate(int credit, float categoryWeight, params DirectorCard[] cards)
         {
             GameObject scene = new GameObject("SceneInfo");
             ClassicStageInfo info = scene.AddComponent<ClassicStageInfo>();
             info.sceneDirectorInteractibleCredits = credit;
             info.interactableCategories = ScriptableObject.CreateInstance<DirectorCardCategorySelection>();
             info.interactableCategories.categories = new[] { new DirectorCardCategorySelection.Category { name = "Interactables", cards = cards, selectionWeight = categoryWeight } };
-            scene.AddComponent<SceneDirector>();
+            return scene.AddComponent<SceneDirector>();
         }
 
         public static void BeginStage() => new GameObject("Stage").AddComponent<Stage>();

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Linq;
+using System.Reflection;
 using RoR2;
 using UnityEngine;
 using Xunit;
@@ -27,7 +28,7 @@ namespace RoROverhaul.Tests
             Assert.False(Util.CheckRoll(-5f, 10f, null));
             Assert.InRange(PassRate(10f, 0f), 0.09f, 0.11f);
             Assert.InRange(PassRate(10f, 1f), 0.18f, 0.20f);
-            Assert.InRange(PassRate(10f, -0.5f), 0.18f, 0.20f);
+            Assert.InRange(PassRate(10f, -0.5f), 0.005f, 0.015f);
             Assert.InRange(PassRate(10f, 3f), 1f - 0.6661f - 0.01f, 1f - 0.6561f + 0.01f);
 
             CharacterBody body = Host.Player(Vector3.zero).GetBody();
@@ -55,17 +56,22 @@ namespace RoROverhaul.Tests
             CharacterMaster player = Host.Player(Vector3.zero);
             CombatDirector director = new GameObject("Director").AddComponent<CombatDirector>();
             Assert.True(Recorded().Contains(director));
-            director.currentMonsterCard = new DirectorCard { spawnCard = Host.Load<SpawnCard>("SpawnCards/CharacterSpawnCards/cscLemurian") };
+            director.monsterCards = ScriptableObject.CreateInstance<DirectorCardCategorySelection>();
+            director.monsterCards.categories = new[] { new DirectorCardCategorySelection.Category { cards = new[] { new DirectorCard { spawnCard = Host.Load<SpawnCard>("SpawnCards/CharacterSpawnCards/cscLemurian") } }, selectionWeight = 1f } };
             using (Host.Config("enemySpawns.cfg", ("MaxSpawnCap", "2"), ("NonBossEnemySpawn", "b - 5")))
             {
                 Host.BeginStage();
                 director.FixedUpdate();
                 Assert.Same(player.GetBodyObject(), director.currentSpawnTarget);
+                bool cardReset = false;
                 for (int i = 0; i < 1000; i++)
                 {
                     director.FixedUpdate();
                     Assert.InRange(TeamComponent.GetTeamMembers(TeamIndex.Monster).Count, 0, 2);
+                    Assert.Same(player.GetBodyObject(), director.currentSpawnTarget);
+                    cardReset |= director.currentMonsterCard == null;
                 }
+                Assert.True(cardReset);
                 Assert.Equal(2, TeamComponent.GetTeamMembers(TeamIndex.Monster).Count);
                 Assert.Equal(1, director.maximumNumberToSpawnBeforeSkipping);
             }
@@ -103,13 +109,21 @@ namespace RoROverhaul.Tests
             using (Host.Config("objectSpawnDirectorCosts.cfg", ("SmallChest", "b * 2"), ("Lockbox", "0.2")))
             using (Host.Config("objectSpawnWeights.cfg", ("SmallChest", "b + bb")))
             {
-                Host.Populate(0, 10f, chest, other, unlisted);
+                SceneDirector director = Host.Populate(0, 10f, chest, other, unlisted);
                 Assert.Equal(30, chest.spawnCard.directorCreditCost);
                 Assert.Equal(13, chest.selectionWeight);
                 Assert.Equal(1, other.spawnCard.directorCreditCost);
                 Assert.Equal(2, other.selectionWeight);
                 Assert.Equal(10, unlisted.spawnCard.directorCreditCost);
                 Assert.Equal(2, unlisted.selectionWeight);
+
+                MethodInfo generate = typeof(SceneDirector).GetMethod("GenerateInteractableCardSelection", BindingFlags.Instance | BindingFlags.NonPublic);
+                generate.Invoke(director, null);
+                Assert.Equal(30, chest.spawnCard.directorCreditCost);
+                Assert.Equal(13, chest.selectionWeight);
+                ClassicStageInfo.instance.interactableCategories.categories[0].cards[0] = Host.Card("Chest1", 15, 3);
+                var selection = (WeightedSelection<DirectorCard>)generate.Invoke(director, null);
+                Assert.Equal(13f / 17f * 10f, selection.choices[0].weight, 3);
             }
         }
 

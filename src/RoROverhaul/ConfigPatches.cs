@@ -106,6 +106,8 @@ namespace RoROverhaul
     class Patch_11
     {
         static float BarrelCosts = 1;
+        static Dictionary<SpawnCard, int> baseCosts = new Dictionary<SpawnCard, int>();
+        static Dictionary<DirectorCard, int> baseWeights = new Dictionary<DirectorCard, int>();
 
         static void Postfix(SceneDirector __instance, ref WeightedSelection<DirectorCard> __result)
         {
@@ -116,6 +118,7 @@ namespace RoROverhaul
 
             // Works on a copy of the stage's interactable categories and runs the scene director's
             // own generation event on it, so other listeners' changes are seen before rescaling.
+            // The selection is then rebuilt from the rescaled copy.
             DirectorCardCategorySelection cat = ScriptableObject.CreateInstance<DirectorCardCategorySelection>();
             cat.CopyFrom(ClassicStageInfo.instance.interactableCategories);
             var act = __instance.GetFieldValue<Action<SceneDirector, DirectorCardCategorySelection>>("onGenerateInteractableCardSelection");
@@ -142,19 +145,22 @@ namespace RoROverhaul
                         if (ConfigSpawn.weights.ContainsKey(card.spawnCard.name))
                         {
                             v_dic["bb"] = BarrelCosts;
-                            v_dic["b"] = card.spawnCard.directorCreditCost;
-                            // This writes into the shared spawn card itself, so the new cost
-                            // carries over into later stages and is applied again to the already
-                            // scaled value. Both results are floored at 1 before rounding, so a
-                            // formula returning 0.2 gives 1.
+                            // The spawn card and the card are shared with later stages, so "b" is
+                            // the value each had before its first rescale, not the scaled one.
+                            if (!baseCosts.ContainsKey(card.spawnCard)) baseCosts[card.spawnCard] = card.spawnCard.directorCreditCost;
+                            if (!baseWeights.ContainsKey(card)) baseWeights[card] = card.selectionWeight;
+                            v_dic["b"] = baseCosts[card.spawnCard];
+                            // Both results are floored at 1 before rounding, so a formula
+                            // returning 0.2 gives 1.
                             card.spawnCard.directorCreditCost = Mathf.RoundToInt(Mathf.Max(1f, ConfigSpawn.costs[card.spawnCard.name].Evaluate(v_dic)));
-                            v_dic["b"] = (float)card.selectionWeight;
+                            v_dic["b"] = (float)baseWeights[card];
                             v_dic["bb"] = c.selectionWeight;
                             card.selectionWeight = Mathf.RoundToInt(Mathf.Max(1f, ConfigSpawn.weights[card.spawnCard.name].Evaluate(v_dic)));
                         }
                     }
                 }
             }
+            __result = cat.GenerateDirectorCardWeightedSelection();
         }
 
 
@@ -473,7 +479,7 @@ namespace RoROverhaul
         /// <summary>
         /// Post-processes the luck mechanics.
         /// 
-        /// 1 - (1-X%)^(L+1)
+        /// 1 - (1-X%)^(L+1), and X%^(|L|+1) for negative L
         /// 
         /// Let X = Numerator
         /// Let L = Luck
@@ -486,14 +492,16 @@ namespace RoROverhaul
                 return;
             }
 
-            // Negative luck is made positive, so any nonzero luck adds rerolls. For example, luck
-            // of -0.5 becomes 1.
+            // The reroll count is the size of the luck rounded up. For example, luck of -0.5 gives
+            // 1, and negative luck needs every roll to pass instead of any.
             int luckInt = Mathf.CeilToInt(Mathf.Abs(luck));
 
             float bruh = UnityEngine.Random.Range(0f, 100f) / 100f;
-            // One draw is compared against the chance of at least one success in luck+1 tries. For
-            // example, a 10% chance with luck 1 gives 1 - 0.9², which is 0.19.
-            if (bruh <= 1f - Mathf.Pow(1f - Mathf.Max(0f, Mathf.Min(100f, percentChance)) / 100f, luckInt + 1))
+            // One draw is compared against the chance of at least one success in luck+1 tries, or
+            // of all successes for negative luck. For example, a 10% chance with luck 1 gives
+            // 1 - 0.9², which is 0.19, and with luck -1 gives 0.1², which is 0.01.
+            if (bruh <= (luck < 0f ? Mathf.Pow(Mathf.Max(0f, Mathf.Min(100f, percentChance)) / 100f, luckInt + 1)
+                : 1f - Mathf.Pow(1f - Mathf.Max(0f, Mathf.Min(100f, percentChance)) / 100f, luckInt + 1)))
             {
                 // wasLucky is only set when the draw succeeds because of luck, that is, when it
                 // would have failed at luck 0. A draw of 0.15 at 10% is an example.

@@ -299,7 +299,7 @@ namespace RoROverhaul {
                 else {
                     __instance.monsterSpawnTimer += __instance.GetFieldValue<Xoroshiro128Plus>("rng").RangeFloat(__instance.minRerollSpawnInterval, __instance.maxRerollSpawnInterval);
                     if (__instance.resetMonsterCardIfFailed)
-                        __instance.currentSpawnTarget = (GameObject)null;
+                        __instance.currentMonsterCard = (DirectorCard)null;
                     // A one-wave director turns itself off only after a wave has started and an
                     // attempt has then failed, so a failure before the first spawn keeps it
                     // running.

@@ -973,6 +973,7 @@ namespace RoROverhaul
         /// </summary>
         private void Awake()
         {
+            bombPrefab = Resources.Load<GameObject>("Prefabs/NetworkedObjects/SpiteBomb");
 
             FunctionHelperConfig();
             ConfigSpawn.Init();
@@ -1117,7 +1118,7 @@ namespace RoROverhaul
         public List<CharacterMaster> titanGoldBossMasters = new List<CharacterMaster>();
 
         public Queue<BombRequest> bombRequests = new Queue<BombRequest>();
-        public GameObject bombPrefab = Resources.Load<GameObject>("Prefabs/NetworkedObjects/SpiteBomb");
+        public GameObject bombPrefab;
         /// <summary>
         /// Spawns one bomb. It starts at least 4 units above the ground hit and bounces at the
         /// sampled point moved down to ground height.
@@ -1284,7 +1285,7 @@ namespace RoROverhaul
                     System.Random rnd = new System.Random();
                     for (int i = count; i < totalcount; i++)
                     {
-                        int j = rnd.Next(0, i); // 0 <= j <= i - 1
+                        int j = rnd.Next(0, i + 1); // 0 <= j <= i
                         if (j < count)
                         {
                             indicesToRemove[j] = i;
@@ -1338,7 +1339,7 @@ namespace RoROverhaul
                     System.Random rnd = new System.Random();
                     for (int i = count; i < totalcount; i++)
                     {
-                        int j = rnd.Next(0, i); // 0 <= j <= i - 1
+                        int j = rnd.Next(0, i + 1); // 0 <= j <= i
                         if (j < count)
                         {
                             indicesToRemove[j] = i;
