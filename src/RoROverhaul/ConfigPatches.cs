@@ -500,8 +500,8 @@ namespace RoROverhaul
             // One draw is compared against the chance of at least one success in luck+1 tries, or
             // of all successes for negative luck. For example, a 10% chance with luck 1 gives
             // 1 - 0.9², which is 0.19, and with luck -1 gives 0.1², which is 0.01.
-            if (bruh <= (luck < 0f ? Mathf.Pow(Mathf.Max(0f, Mathf.Min(100f, percentChance)) / 100f, luckInt + 1)
-                : 1f - Mathf.Pow(1f - Mathf.Max(0f, Mathf.Min(100f, percentChance)) / 100f, luckInt + 1)))
+            float chance = Mathf.Max(0f, Mathf.Min(100f, percentChance)) / 100f;
+            if (bruh <= (luck < 0f ? Mathf.Pow(chance, luckInt + 1) : 1f - Mathf.Pow(1f - chance, luckInt + 1)))
             {
                 // wasLucky is only set when the draw succeeds because of luck, that is, when it
                 // would have failed at luck 0. A draw of 0.15 at 10% is an example.
