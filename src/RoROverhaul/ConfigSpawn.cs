@@ -70,9 +70,9 @@ namespace RoROverhaul {
         public static Dictionary<string, EvalNode> costs = new Dictionary<string, EvalNode>();
         public static Dictionary<string, SpawnCard> cards = new Dictionary<string, SpawnCard>();
 
-        public static int C = 0;
+        public static int directorCount = 0;
 
-        public static Dictionary<CombatDirector, SI> recorded = new Dictionary<CombatDirector, SI>();
+        public static Dictionary<CombatDirector, DirectorId> recorded = new Dictionary<CombatDirector, DirectorId>();
 
         /// <summary>
         /// Values are CombatDirector customName values, and the empty string stands for the normal
@@ -137,30 +137,30 @@ namespace RoROverhaul {
         /// Gives each enabled director an increasing id, used only in the log lines. Add throws if
         /// the same director is enabled twice without being disabled in between.
         /// </summary>
-        public static void OnEnabledCD(CombatDirector i) {
-            recorded.Add(i, new SI{i = C++});
-            Debug.Log("REGISTERED " + i.customName + " with " + (C-1));
+        public static void OnEnabledCD(CombatDirector director) {
+            recorded.Add(director, new DirectorId{id = directorCount++});
+            Debug.Log("REGISTERED " + director.customName + " with " + (directorCount-1));
         }
         /// <summary>
         /// Indexing throws if this director was never registered through OnEnabledCD.
         /// </summary>
-        public static void OnDisabledCD(CombatDirector i) {
-            Debug.Log("UNREGISTERED " + i.customName + " with " + recorded[i].i);
-            recorded.Remove(i);
+        public static void OnDisabledCD(CombatDirector director) {
+            Debug.Log("UNREGISTERED " + director.customName + " with " + recorded[director].id);
+            recorded.Remove(director);
         }
 
         /// <summary>
         /// Applies the configured per-group spawn cap when a director activates. In this formula b
         /// is 6.
         /// </summary>
-        public static void OnActivatedCD(CombatDirector i) {
+        public static void OnActivatedCD(CombatDirector director) {
             Dictionary<string,float> dict = SacrificeArt.getDictionary();
             dict["b"] = 6f;
-            if(enemySpawnLimit.ContainsKey(i.customName)) {
+            if(enemySpawnLimit.ContainsKey(director.customName)) {
                 // The formula result is clamped to 0..600 and rounded. Directors whose customName
                 // has no entry in enemySpawnLimit keep their existing maximum.
-                int v = Mathf.RoundToInt(Mathf.Max(0, Mathf.Min(600, enemySpawnLimit[i.customName].Evaluate(dict))));
-                i.maximumNumberToSpawnBeforeSkipping = v;
+                int v = Mathf.RoundToInt(Mathf.Max(0, Mathf.Min(600, enemySpawnLimit[director.customName].Evaluate(dict))));
+                director.maximumNumberToSpawnBeforeSkipping = v;
             }
         }
 
@@ -189,8 +189,8 @@ namespace RoROverhaul {
                 // Config keys use the readable names from enemyGroupTranslations, but
                 // enemySpawnLimit stays keyed by the raw group name, which is what OnActivatedCD
                 // looks up via customName.
-                ConfigEntry<string> cc = enemySpawns.Bind<string>("SpawnLimits", enemyGroupTranslations.ContainsKey(s) ? enemyGroupTranslations[s] : s, "b", "See the functionHelper for everything about functions. b stands for default/original value, the higher this value the more mobs that can spawn at once in this category.");
-                enemySpawnLimit.Add(s, FormulaParser.parse(cc.Value) ?? FormulaParser.parse("b"));
+                ConfigEntry<string> spawnLimit = enemySpawns.Bind<string>("SpawnLimits", enemyGroupTranslations.ContainsKey(s) ? enemyGroupTranslations[s] : s, "b", "See the functionHelper for everything about functions. b stands for default/original value, the higher this value the more mobs that can spawn at once in this category.");
+                enemySpawnLimit.Add(s, FormulaParser.parse(spawnLimit.Value) ?? FormulaParser.parse("b"));
             }
             weightConfig.Bind<string>("Help", "Info", "", "This file contains properties that you can tune to adjust how many 'lots' an item has for spawning, more 'lots' means the item will be considered more often. (ASSUMING IT CAN SPAWN NATURALLY, UNLIKE THE SCAVENGER BAG)\nb stands for default value, bb stands for the summed weight of the category.");
             blacklistConfig.Bind<string>("Help", "Info", "", "This file contains properties that you can tune to allow certain items to drop or not. If the value is above 0.5, it will spawn, below 0.5 it will be blacklisted. Only applies when Sacrifice is active.");
@@ -230,10 +230,10 @@ namespace RoROverhaul {
         /// forced minimum. It draws from the scene director's rng field, so forced spawns share
         /// that random stream.
         /// </summary>
-        public static void SceneSpawnPointsSet(SceneDirector s) {
+        public static void SceneSpawnPointsSet(SceneDirector sceneDirector) {
             if (Run.instance) {
                 DirectorPlacementRule placementRule = new DirectorPlacementRule{placementMode = DirectorPlacementRule.PlacementMode.Random};
-                Xoroshiro128Plus xoroshiro128Plus = s.GetFieldValue<Xoroshiro128Plus>("rng");
+                Xoroshiro128Plus rng = sceneDirector.GetFieldValue<Xoroshiro128Plus>("rng");
                 Dictionary<string, float> dict = SacrificeArt.getDictionary();
                 // In the forced-spawn formulas b is 0, matching the "b = 0" note in
                 // objectSpawnForced.cfg.
@@ -244,14 +244,14 @@ namespace RoROverhaul {
                     int v = Mathf.RoundToInt(Mathf.Max(0, Mathf.Min(500, forceSpawns[resource].Evaluate(dict)))); // cap to 500
                     for(int i=0;i<v;i++)
                         for(int j=0;j<10;j++) { // try 10 times
-                            GameObject gameObject = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(cards[resource], placementRule, xoroshiro128Plus));
+                            GameObject gameObject = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(cards[resource], placementRule, rng));
                             if (gameObject) {
-                                PurchaseInteraction component = gameObject.GetComponent<PurchaseInteraction>();
+                                PurchaseInteraction purchaseInteraction = gameObject.GetComponent<PurchaseInteraction>();
                                 // Only money-cost interactables are rescaled to the run's
                                 // difficulty, so a spawned chest costs what a naturally placed one
                                 // would at this point in the run.
-                                if ((bool)component && component.costType == CostTypeIndex.Money) {
-                                    component.Networkcost = Run.instance.GetDifficultyScaledCost(component.cost);
+                                if (purchaseInteraction && purchaseInteraction.costType == CostTypeIndex.Money) {
+                                    purchaseInteraction.Networkcost = Run.instance.GetDifficultyScaledCost(purchaseInteraction.cost);
                                 }
                                 break;
                             }
@@ -267,31 +267,31 @@ namespace RoROverhaul {
         /// </summary>
         public static bool SplitToSections(CombatDirector __instance, float deltaTime) {
             if (__instance.targetPlayers) {
-                float num = __instance.GetFieldValue<float>("playerRetargetTimer");
+                float retargetTimer = __instance.GetFieldValue<float>("playerRetargetTimer");
                 // The retarget timer is decremented by hand. When it would reach zero, a new
                 // target is picked and the timer is reset to 1–10 seconds, taken from the
                 // director's own rng.
-                if (num - deltaTime <= 0.0f) {
+                if (retargetTimer - deltaTime <= 0.0f) {
                     float timeFromNow = __instance.GetFieldValue<Xoroshiro128Plus>("rng").RangeFloat(1f, 10f);
                     __instance.SetFieldValue<float>("playerRetargetTimer", timeFromNow);
                     MethodInfo method = typeof(CombatDirector).GetMethod("PickPlayerAsSpawnTarget", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.IgnoreCase);
                     method.Invoke(__instance, new object[]{});
                 }
-                else __instance.SetFieldValue<float>("playerRetargetTimer", num - deltaTime);
+                else __instance.SetFieldValue<float>("playerRetargetTimer", retargetTimer - deltaTime);
             }
             // The timer runs down every call. When it hits zero one spawn attempt is made, and the
             // timer is then pushed forward by a random series or reroll interval, so a failed
             // attempt is retried after the reroll delay rather than next frame.
             __instance.monsterSpawnTimer -= deltaTime;
-            if ((double)__instance.monsterSpawnTimer <= 0.0) {
-                bool flag = false;
+            if (__instance.monsterSpawnTimer <= 0f) {
+                bool spawned = false;
                 // A director flagged ignoreTeamSizeLimit spawns even when the Monster team is
                 // already at or above NumOfEnemiesOnTeam.
                 if (TeamComponent.GetTeamMembers(TeamIndex.Monster).Count < NumOfEnemiesOnTeam || __instance.ignoreTeamSizeLimit) {
                     MethodInfo method = typeof(CombatDirector).GetMethod("AttemptSpawnOnTarget", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.IgnoreCase);
-                    flag = (bool)method.Invoke(__instance, new object[]{__instance.currentSpawnTarget ? __instance.currentSpawnTarget.transform : null, DirectorPlacementRule.PlacementMode.Approximate});
+                    spawned = (bool)method.Invoke(__instance, new object[]{__instance.currentSpawnTarget ? __instance.currentSpawnTarget.transform : null, DirectorPlacementRule.PlacementMode.Approximate});
                 }
-                if (flag) {
+                if (spawned) {
                     if (__instance.shouldSpawnOneWave)
                         __instance.SetFieldValue<bool>("hasStartedWave", true);
                     __instance.monsterSpawnTimer += __instance.GetFieldValue<Xoroshiro128Plus>("rng").RangeFloat(__instance.minSeriesSpawnInterval, __instance.maxSeriesSpawnInterval);
@@ -299,7 +299,7 @@ namespace RoROverhaul {
                 else {
                     __instance.monsterSpawnTimer += __instance.GetFieldValue<Xoroshiro128Plus>("rng").RangeFloat(__instance.minRerollSpawnInterval, __instance.maxRerollSpawnInterval);
                     if (__instance.resetMonsterCardIfFailed)
-                        __instance.currentMonsterCard = (DirectorCard)null;
+                        __instance.currentMonsterCard = null;
                     // A one-wave director turns itself off only after a wave has started and an
                     // attempt has then failed, so a failure before the first spawn keeps it
                     // running.

@@ -3,8 +3,8 @@ namespace RoROverhaul
     /// <summary>
     /// The id that ConfigSpawn.OnEnabledCD gives a combat director while it is registered.
     /// </summary>
-    internal class SI
+    internal class DirectorId
     {
-        public int i;
+        public int id;
     }
 }
