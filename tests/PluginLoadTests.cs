@@ -27,8 +27,8 @@ namespace RoROverhaul.Tests
             }
 
             Assert.Equal("DamageCut", ItemCatalog.GetItemDef(Host.Plugin.CutDamage).name);
-            Assert.True(ItemCatalog.GetItemDef(Host.Plugin.sliceDamage).hidden);
-            Assert.Equal("CommandResist", ItemCatalog.GetItemDef(Host.Plugin.sliceDamage).name);
+            Assert.True(ItemCatalog.GetItemDef(Host.Plugin.commandResist).hidden);
+            Assert.Equal("CommandResist", ItemCatalog.GetItemDef(Host.Plugin.commandResist).name);
 
             MethodBase titanSpawn = typeof(TeleporterInteraction.ChargingState).GetMethod("TrySpawnTitanGoldServer", BindingFlags.Instance | BindingFlags.NonPublic);
             Assert.Contains(titanSpawn, Harmony.GetAllPatchedMethods());

@@ -85,18 +85,18 @@ namespace RoROverhaul.Tests
                 {
                     cube.FixedUpdate();
                 }
-                Assert.Equal(1, player.inventory.GetItemCount(Host.Plugin.sliceDamage));
+                Assert.Equal(1, player.inventory.GetItemCount(Host.Plugin.commandResist));
 
                 body.RecalculateStats();
                 Assert.Equal(500f, body.armor);
-                Assert.Equal(0, player.inventory.GetItemCount(Host.Plugin.sliceDamage));
+                Assert.Equal(0, player.inventory.GetItemCount(Host.Plugin.commandResist));
                 body.RecalculateStats();
                 Assert.Equal(0f, body.armor);
 
                 cube.FixedUpdate();
                 body.transform.position = new Vector3(30f, 0f, 0f);
                 cube.FixedUpdate();
-                Assert.Equal(0, player.inventory.GetItemCount(Host.Plugin.sliceDamage));
+                Assert.Equal(0, player.inventory.GetItemCount(Host.Plugin.commandResist));
             }
         }
 

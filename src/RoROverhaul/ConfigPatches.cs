@@ -52,21 +52,21 @@ namespace RoROverhaul
             {
                 if (participant.inventory)
                 {
-                    CharacterBody bodOb = participant.GetBody();
+                    CharacterBody body = participant.GetBody();
                     // If the participant has no body, or is farther than the cutoff distance, one
                     // stack is removed. The comparison uses squared lengths, so a cutoff of 10
                     // compares against 100.
-                    if (!bodOb || (bodOb.inputBank.aimOrigin - __instance.transform.position).sqrMagnitude > __instance.cutoffDistance * __instance.cutoffDistance)
+                    if (!body || (body.inputBank.aimOrigin - __instance.transform.position).sqrMagnitude > __instance.cutoffDistance * __instance.cutoffDistance)
                     {
-                        participant.inventory.RemoveItem(SacrificeArt.instance.sliceDamage, 1);
+                        participant.inventory.RemoveItem(SacrificeArt.instance.commandResist, 1);
                     }
                     else
                     {
                         // The stack is only given when the count is zero, so standing in range
                         // keeps exactly one stack rather than adding one every tick.
-                        if (participant.inventory.GetItemCount(SacrificeArt.instance.sliceDamage) == 0)
+                        if (participant.inventory.GetItemCount(SacrificeArt.instance.commandResist) == 0)
                         {
-                            participant.inventory.GiveItem(SacrificeArt.instance.sliceDamage, 1);
+                            participant.inventory.GiveItem(SacrificeArt.instance.commandResist, 1);
                         }
                     }
                     
@@ -119,21 +119,21 @@ namespace RoROverhaul
             // Works on a copy of the stage's interactable categories and runs the scene director's
             // own generation event on it, so other listeners' changes are seen before rescaling.
             // The selection is then rebuilt from the rescaled copy.
-            DirectorCardCategorySelection cat = ScriptableObject.CreateInstance<DirectorCardCategorySelection>();
-            cat.CopyFrom(ClassicStageInfo.instance.interactableCategories);
-            var act = __instance.GetFieldValue<Action<SceneDirector, DirectorCardCategorySelection>>("onGenerateInteractableCardSelection");
-            if (act != null)
+            DirectorCardCategorySelection categories = ScriptableObject.CreateInstance<DirectorCardCategorySelection>();
+            categories.CopyFrom(ClassicStageInfo.instance.interactableCategories);
+            var onGenerate = __instance.GetFieldValue<Action<SceneDirector, DirectorCardCategorySelection>>("onGenerateInteractableCardSelection");
+            if (onGenerate != null)
             {
-                act(__instance, cat);
+                onGenerate(__instance, categories);
             }
 
-            foreach (DirectorCardCategorySelection.Category c in cat.categories)
+            foreach (DirectorCardCategorySelection.Category c in categories.categories)
             {
-                var v_dic = SacrificeArt.getDictionary();
+                var vars = SacrificeArt.getDictionary();
                 // In the formula variables, "b" is the base value being rescaled and "bb" is a
                 // second input. For cost, "bb" is BarrelCosts; for weight, "bb" is the category
                 // weight.
-                v_dic["b"] = 0f;
+                vars["b"] = 0f;
 
                 foreach (DirectorCard card in c.cards)
                 {
@@ -144,23 +144,23 @@ namespace RoROverhaul
                         // also needs an entry in costs.
                         if (ConfigSpawn.weights.ContainsKey(card.spawnCard.name))
                         {
-                            v_dic["bb"] = BarrelCosts;
+                            vars["bb"] = BarrelCosts;
                             // The spawn card and the card are shared with later stages, so "b" is
                             // the value each had before its first rescale, not the scaled one.
                             if (!baseCosts.ContainsKey(card.spawnCard)) baseCosts[card.spawnCard] = card.spawnCard.directorCreditCost;
                             if (!baseWeights.ContainsKey(card)) baseWeights[card] = card.selectionWeight;
-                            v_dic["b"] = baseCosts[card.spawnCard];
+                            vars["b"] = baseCosts[card.spawnCard];
                             // Both results are floored at 1 before rounding, so a formula
                             // returning 0.2 gives 1.
-                            card.spawnCard.directorCreditCost = Mathf.RoundToInt(Mathf.Max(1f, ConfigSpawn.costs[card.spawnCard.name].Evaluate(v_dic)));
-                            v_dic["b"] = (float)baseWeights[card];
-                            v_dic["bb"] = c.selectionWeight;
-                            card.selectionWeight = Mathf.RoundToInt(Mathf.Max(1f, ConfigSpawn.weights[card.spawnCard.name].Evaluate(v_dic)));
+                            card.spawnCard.directorCreditCost = Mathf.RoundToInt(Mathf.Max(1f, ConfigSpawn.costs[card.spawnCard.name].Evaluate(vars)));
+                            vars["b"] = baseWeights[card];
+                            vars["bb"] = c.selectionWeight;
+                            card.selectionWeight = Mathf.RoundToInt(Mathf.Max(1f, ConfigSpawn.weights[card.spawnCard.name].Evaluate(vars)));
                         }
                     }
                 }
             }
-            __result = cat.GenerateDirectorCardWeightedSelection();
+            __result = categories.GenerateDirectorCardWeightedSelection();
         }
 
 
@@ -322,12 +322,12 @@ namespace RoROverhaul
             if (count > 0)
             {
                 var vars = SacrificeArt.getDictionary();
-                vars["n"] = Util.GetItemCountForTeam(TeamIndex.Player, RoR2Content.Items.TitanGoldDuringTP.itemIndex, true, true);
+                vars["n"] = count;
                 int sp = Mathf.FloorToInt(Mathf.Max(0f, SacrificeArt.instance.goldTitanMultiSpawn.Evaluate(vars)));
                 Debug.LogWarning("\n\n\nSPAWNING: " + sp + "\n\n\n");
                 for (int i = 0; i < sp; i++)
                 {
-                    Vector3 zero = Vector3.zero;
+                    Vector3 playerPosition = Vector3.zero;
                     // Uses the position of the first connected player whose body is not at the
                     // origin. If no such player exists, the spawn is placed around the world
                     // origin.
@@ -335,8 +335,8 @@ namespace RoROverhaul
                     {
                         if (playerCharacterMasterController?.isConnected ?? false)
                         {
-                            zero = (playerCharacterMasterController.master.GetBody()?.coreTransform.position ?? zero);
-                            if (!Mathf.Approximately(zero.sqrMagnitude, 0f))
+                            playerPosition = (playerCharacterMasterController.master.GetBody()?.coreTransform.position ?? playerPosition);
+                            if (!Mathf.Approximately(playerPosition.sqrMagnitude, 0f))
                             {
                                 break;
                             }
@@ -348,16 +348,16 @@ namespace RoROverhaul
                         placementMode = DirectorPlacementRule.PlacementMode.NearestNode,
                         minDistance = 20f,
                         maxDistance = 130f,
-                        position = zero
+                        position = playerPosition
                     };
 
                     DirectorSpawnRequest dsr = new DirectorSpawnRequest(Resources.Load<SpawnCard>("SpawnCards/CharacterSpawnCards/cscTitanGoldAlly"), directorPlacementRule, trng);
                     dsr.ignoreTeamMemberLimit = true;
                     dsr.teamIndexOverride = TeamIndex.Player;
-                    GameObject b = DirectorCore.instance.TrySpawnObject(dsr);
-                    if (b)
+                    GameObject titanObject = DirectorCore.instance.TrySpawnObject(dsr);
+                    if (titanObject)
                     {
-                        CharacterMaster cm = b.GetComponent<CharacterMaster>();
+                        CharacterMaster cm = titanObject.GetComponent<CharacterMaster>();
                         SacrificeArt.instance.titanGoldBossMasters.Add(cm);
                         // "b" is the base stack count passed to each formula: 10 for HP and
                         // damage, and 0 for the random items.
@@ -390,8 +390,8 @@ namespace RoROverhaul
                 int itemCount = __instance.inventory ? __instance.inventory.GetItemCount(RoR2Content.Items.BeetleGland) : 0;
                 if (itemCount > 0)
                 {
-                    int num = __instance.master.GetDeployableCount(DeployableSlot.BeetleGuardAlly);
-                    if (num < itemCount)
+                    int deployedCount = __instance.master.GetDeployableCount(DeployableSlot.BeetleGuardAlly);
+                    if (deployedCount < itemCount)
                     {
                         ___guardResummonCooldown -= Time.fixedDeltaTime;
                         if (___guardResummonCooldown <= 0f)
@@ -412,10 +412,10 @@ namespace RoROverhaul
                             gameObject = DirectorCore.instance.TrySpawnObject(directorSpawnRequest);
                             if (gameObject)
                             {
-                                CharacterMaster component = gameObject.GetComponent<CharacterMaster>();
-                                RoR2.CharacterAI.AIOwnership component2 = gameObject.GetComponent<RoR2.CharacterAI.AIOwnership>();
-                                RoR2.CharacterAI.BaseAI component3 = gameObject.GetComponent<RoR2.CharacterAI.BaseAI>();
-                                if (component)
+                                CharacterMaster master = gameObject.GetComponent<CharacterMaster>();
+                                RoR2.CharacterAI.AIOwnership aiOwnership = gameObject.GetComponent<RoR2.CharacterAI.AIOwnership>();
+                                RoR2.CharacterAI.BaseAI baseAI = gameObject.GetComponent<RoR2.CharacterAI.BaseAI>();
+                                if (master)
                                 {
                                     Dictionary<string, float> vars = new Dictionary<string, float>();
                                     vars.Add("cd", Run.instance.compensatedDifficultyCoefficient);
@@ -423,42 +423,42 @@ namespace RoROverhaul
                                     vars.Add("pc", Run.instance.participatingPlayerCount);
                                     vars.Add("t", Run.instance.time);
                                     vars.Add("ft", Run.instance.fixedTime);
-                                    vars.Add("n", num);
+                                    vars.Add("n", deployedCount);
                                     vars.Add("l", Util.GetItemCountForTeam(TeamIndex.Player, RoR2Content.Items.Clover.itemIndex, true, true));
                                     vars.Add("b", 10f);
                                     // Damage boost uses the beetleDmg formula and HP boost uses the
                                     // beetleHP formula, with "b" set to 10 and 30 respectively.
-                                    component.inventory.GiveItem(RoR2Content.Items.BoostDamage, Mathf.RoundToInt(SacrificeArt.instance.beetleDmg.Evaluate(vars)));
+                                    master.inventory.GiveItem(RoR2Content.Items.BoostDamage, Mathf.RoundToInt(SacrificeArt.instance.beetleDmg.Evaluate(vars)));
                                     vars["b"] = 30f;
-                                    component.inventory.GiveItem(RoR2Content.Items.BoostHp, Mathf.RoundToInt(SacrificeArt.instance.beetleHP.Evaluate(vars)));
+                                    master.inventory.GiveItem(RoR2Content.Items.BoostHp, Mathf.RoundToInt(SacrificeArt.instance.beetleHP.Evaluate(vars)));
                                     vars["b"] = 0f;
                                     int n = Mathf.RoundToInt(SacrificeArt.instance.beetleOther.Evaluate(vars));
                                     // Random items are only given when the rounded formula result
                                     // is at least 1, so zero or negative results give nothing.
                                     if (!(n < 1))
                                     {
-                                        component.inventory.GiveRandomItems(n);
+                                        master.inventory.GiveRandomItems(n);
                                     }
-                                    GameObject bodyObject = component.GetBodyObject();
+                                    GameObject bodyObject = master.GetBodyObject();
                                     if (bodyObject)
                                     {
-                                        Deployable component4 = bodyObject.GetComponent<Deployable>();
-                                        __instance.master.AddDeployable(component4, DeployableSlot.BeetleGuardAlly);
+                                        Deployable deployable = bodyObject.GetComponent<Deployable>();
+                                        __instance.master.AddDeployable(deployable, DeployableSlot.BeetleGuardAlly);
                                     }
                                 }
-                                if (component2)
+                                if (aiOwnership)
                                 {
-                                    component2.ownerMaster = __instance.master;
+                                    aiOwnership.ownerMaster = __instance.master;
                                 }
-                                if (component3)
+                                if (baseAI)
                                 {
-                                    component3.leader.gameObject = __instance.gameObject;
+                                    baseAI.leader.gameObject = __instance.gameObject;
                                 }
                             }
-                            // Here num is the count before this summon, and it is always below
-                            // itemCount in this branch. So the cooldown is always set to 1 second
-                            // here.
-                            ___guardResummonCooldown = ((num >= itemCount) ? 30f : 1f);
+                            // Here deployedCount is the count before this summon, and it is always
+                            // below itemCount in this branch. So the cooldown is always set to 1
+                            // second here.
+                            ___guardResummonCooldown = ((deployedCount >= itemCount) ? 30f : 1f);
                         }
                     }
                 }
@@ -496,24 +496,24 @@ namespace RoROverhaul
             // 1, and negative luck needs every roll to pass instead of any.
             int luckInt = Mathf.CeilToInt(Mathf.Abs(luck));
 
-            float bruh = UnityEngine.Random.Range(0f, 100f) / 100f;
+            float roll = UnityEngine.Random.Range(0f, 100f) / 100f;
             // One draw is compared against the chance of at least one success in luck+1 tries, or
             // of all successes for negative luck. For example, a 10% chance with luck 1 gives
             // 1 - 0.9², which is 0.19, and with luck -1 gives 0.1², which is 0.01.
             float chance = Mathf.Max(0f, Mathf.Min(100f, percentChance)) / 100f;
-            if (bruh <= (luck < 0f ? Mathf.Pow(chance, luckInt + 1) : 1f - Mathf.Pow(1f - chance, luckInt + 1)))
+            if (roll <= (luck < 0f ? Mathf.Pow(chance, luckInt + 1) : 1f - Mathf.Pow(1f - chance, luckInt + 1)))
             {
                 // wasLucky is only set when the draw succeeds because of luck, that is, when it
                 // would have failed at luck 0. A draw of 0.15 at 10% is an example.
-                if (effectOriginMaster && bruh > Mathf.Min(1f, Mathf.Max(0f, percentChance / 100f)))
+                if (effectOriginMaster && roll > chance)
                 {
                     GameObject bodyObject = effectOriginMaster.GetBodyObject();
                     if (bodyObject)
                     {
-                        CharacterBody component = bodyObject.GetComponent<CharacterBody>();
-                        if (component)
+                        CharacterBody body = bodyObject.GetComponent<CharacterBody>();
+                        if (body)
                         {
-                            component.wasLucky = true;
+                            body.wasLucky = true;
                         }
                     }
                 }

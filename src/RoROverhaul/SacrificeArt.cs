@@ -26,7 +26,7 @@ namespace RoROverhaul
         private GameObject commandCubePrefab;
         private CustomizedPickupDropTable dropTable;
         public ItemIndex CutDamage;
-        public ItemIndex sliceDamage;
+        public ItemIndex commandResist;
         public Sacrifice2.EvalNode tier1;
         public Sacrifice2.EvalNode tier2;
         public Sacrifice2.EvalNode tier3;
@@ -1002,7 +1002,7 @@ namespace RoROverhaul
                 descriptionToken = ""
             }, new ItemDisplayRule[] { }));
 
-            this.sliceDamage = ItemAPI.Add(new CustomItem(new ItemDef
+            this.commandResist = ItemAPI.Add(new CustomItem(new ItemDef
             {
                 name = "CommandResist",
                 canRemove = false,
@@ -1092,11 +1092,11 @@ namespace RoROverhaul
 
             // One CommandResist stack is used up per recalculation. Each grant adds the armor
             // formula's value to a single recalculation only, and the formula sees "b" as 0.
-            if (self.inventory && self.inventory.GetItemCount(sliceDamage) > 0)
+            if (self.inventory && self.inventory.GetItemCount(commandResist) > 0)
             {
                 dd1["b"] = 0.0f;
                 EF += (float) damageReductionAmt.Evaluate(dd1);
-                self.inventory.RemoveItem(sliceDamage, 1);
+                self.inventory.RemoveItem(commandResist, 1);
             }
             self.SetPropertyValue<float>("armor", EF);
         }
