@@ -63,10 +63,10 @@ namespace RoROverhaul
         public Sacrifice2.EvalNode goldTitanMultiSpawn;
 
         public Sacrifice2.EvalNode BmaxBombs;
-        public Sacrifice2.EvalNode Bebpr;
+        public Sacrifice2.EvalNode BbombsPerRadius;
         public Sacrifice2.EvalNode BspawnRad;
         public Sacrifice2.EvalNode Bdmg;
-        public Sacrifice2.EvalNode BBR;
+        public Sacrifice2.EvalNode BblastRadius;
         public Sacrifice2.EvalNode BspawnRadPerRad;
         public Sacrifice2.EvalNode BmaxFall;
         public Sacrifice2.EvalNode Bfuse;
@@ -105,7 +105,7 @@ namespace RoROverhaul
                     return;
                 }
 
-                CharacterMaster chr = (CharacterMaster) result.spawnedInstance.gameObject.GetComponent<CharacterMaster>();
+                CharacterMaster chr = result.spawnedInstance.gameObject.GetComponent<CharacterMaster>();
 
                 Dictionary<String, float> dict = getDictionary();
 
@@ -114,10 +114,10 @@ namespace RoROverhaul
                     // The HP and damage formulas are rounded to whole item counts. A negative
                     // result grants the matching boost item instead, so 2 gives two CutHp and -2
                     // gives two BoostHp.
-                    int numHP = Mathf.RoundToInt((float) SwarmHPCut.Evaluate(dict));
-                    int numDmg = Mathf.RoundToInt((float) SwarmDmgCut.Evaluate(dict));
-                    float numExp = (float) SwarmExpCut.Evaluate(dict);
-                    float numGold = (float) SwarmGoldCut.Evaluate(dict);
+                    int numHP = Mathf.RoundToInt(SwarmHPCut.Evaluate(dict));
+                    int numDmg = Mathf.RoundToInt(SwarmDmgCut.Evaluate(dict));
+                    float numExp = SwarmExpCut.Evaluate(dict);
+                    float numGold = SwarmGoldCut.Evaluate(dict);
 
                     if (numHP < 0)
                         chr.inventory.GiveItem(ItemIndex.BoostHp, -numHP);
@@ -148,7 +148,7 @@ namespace RoROverhaul
                 {
                     // The formula counts the original enemy too, so one is subtracted. The default
                     // of 2 yields one extra copy, and a result of 1 or less adds none.
-                    int amtSpawn = Mathf.RoundToInt((float)SwarmAmt.Evaluate(dict)) - 1;
+                    int amtSpawn = Mathf.RoundToInt(SwarmAmt.Evaluate(dict)) - 1;
                     for (int i = 0; i < amtSpawn; ++i)
                     {
                         inSpawn = true;
@@ -168,10 +168,10 @@ namespace RoROverhaul
         {
 
             Dictionary<String, float> dict = getDictionary();
-            dict.Add("n", (float)Run.instance.stageClearCount);
+            dict.Add("n", Run.instance.stageClearCount);
             // A negative amount is clamped to 0. Because the loop test is <=, a CII of 0 still
             // gets one roll.
-            int amt = Mathf.RoundToInt(Mathf.Max(0, (float)MIAmount.Evaluate(dict)));
+            int amt = Mathf.RoundToInt(Mathf.Max(0, MIAmount.Evaluate(dict)));
             while (CII <= amt)
             {
                 HandleMonsterTeamSpawn(ref CII, i);
@@ -188,18 +188,17 @@ namespace RoROverhaul
             
             // "n" is injected on top of the shared variables so these formulas can use the stage
             // count under that name as well as "s".
-            dict.Add("n", (float)Run.instance.stageClearCount);
+            dict.Add("n", Run.instance.stageClearCount);
 
-            float mic1 = Mathf.Max(0, (float)MIChance1.Evaluate(dict));
+            float mic1 = Mathf.Max(0, MIChance1.Evaluate(dict));
             // With the defaults 0.8, 0.2, 0.01, 0.001 and 0.02, the bounds are 0.8, 1.0, 1.01,
             // 1.011 and 1.031, so about 78% of rolls land on tier 1.
-            float mic2 = Mathf.Max(0, (float)MIChance2.Evaluate(dict)) + mic1;
-            float mic3 = Mathf.Max(0, (float)MIChance3.Evaluate(dict)) + mic2;
-            float mic4 = Mathf.Max(0, (float)MIChanceL.Evaluate(dict)) + mic3;
-            float mic5 = Mathf.Max(0, (float)MIChanceA.Evaluate(dict)) + mic4;
-            float mictop = mic5;
-            float rval = Run.instance.spawnRng.nextNormalizedFloat * mictop;
-            // The first test is <= while the rest are <. If every weight is 0, mictop and rval are
+            float mic2 = Mathf.Max(0, MIChance2.Evaluate(dict)) + mic1;
+            float mic3 = Mathf.Max(0, MIChance3.Evaluate(dict)) + mic2;
+            float mic4 = Mathf.Max(0, MIChanceL.Evaluate(dict)) + mic3;
+            float mic5 = Mathf.Max(0, MIChanceA.Evaluate(dict)) + mic4;
+            float rval = Run.instance.spawnRng.nextNormalizedFloat * mic5;
+            // The first test is <= while the rest are <. If every weight is 0, mic5 and rval are
             // both 0, so the roll still lands here and gives a tier 1 item.
             if (rval <= mic1)
             {
@@ -221,7 +220,7 @@ namespace RoROverhaul
             {
                 // The last band gives several random items at once, the rounded MIAnyNum, clamped
                 // at 0.
-                I.GiveRandomItems(Mathf.RoundToInt(Mathf.Max(0, (float)MIAnyNum.Evaluate(dict))));
+                I.GiveRandomItems(Mathf.RoundToInt(Mathf.Max(0, MIAnyNum.Evaluate(dict))));
             }
             CII++;
         }   
@@ -245,9 +244,9 @@ namespace RoROverhaul
         {
             PickupIndex pickupIndex = createPickupInfo.pickupIndex;
             PickupDef pickupDef = PickupCatalog.GetPickupDef(pickupIndex);
-            // An index of -1 on both means the pickup is neither an item nor equipment. Those
+            // An index of None on both means the pickup is neither an item nor equipment. Those
             // droplets, and unknown indices with no def, spawn as usual.
-            if (pickupDef != null && ((int)pickupDef.itemIndex != -1 || (int)pickupDef.equipmentIndex != -1))
+            if (pickupDef != null && (pickupDef.itemIndex != ItemIndex.None || pickupDef.equipmentIndex != EquipmentIndex.None))
             {
                 GameObject pickerObject = UnityEngine.Object.Instantiate<GameObject>(commandCubePrefab, createPickupInfo.position, createPickupInfo.rotation);
                 pickerObject.GetComponent<PickupIndexNetworker>().NetworkpickupIndex = pickupIndex;
@@ -266,7 +265,7 @@ namespace RoROverhaul
 
             dict["b"] = 40f;
 
-            ConfigSpawn.NumOfEnemiesOnTeam = Mathf.RoundToInt(Mathf.Max(0, Mathf.Min(500, (float) ConfigSpawn.maximumEnemiesOnTeam.Evaluate(dict))));
+            ConfigSpawn.NumOfEnemiesOnTeam = Mathf.RoundToInt(Mathf.Max(0, Mathf.Min(500, ConfigSpawn.maximumEnemiesOnTeam.Evaluate(dict))));
         }
 
         //ArtifactOfSacrifice
@@ -327,17 +326,17 @@ namespace RoROverhaul
         private void OnServerStageBeginSacrificeCompute(Stage obj) {
             UnityEngine.Debug.Log("STAGE BEGAN!");
             Dictionary<String, float> dict = getDictionary();
-            dict["b"] = (float) 0.8;
+            dict["b"] = 0.8f;
             dropTable.Otier1Weight = SacrificeArt.instance.tier1.Evaluate(dict);
-            dict["b"] = (float) 0.2;
+            dict["b"] = 0.2f;
             dropTable.Otier2Weight = SacrificeArt.instance.tier2.Evaluate(dict);
-            dict["b"] = (float) 0.01;
+            dict["b"] = 0.01f;
             dropTable.Otier3Weight = SacrificeArt.instance.tier3.Evaluate(dict);
-            dict["b"] = (float) 0.001;
+            dict["b"] = 0.001f;
             dropTable.OlunarWeight = SacrificeArt.instance.lunar.Evaluate(dict);
-            dict["b"] = (float) 0.05;
+            dict["b"] = 0.05f;
             dropTable.OequipmentWeight = SacrificeArt.instance.equip.Evaluate(dict);
-            dict["b"] = (float) 0.0;
+            dict["b"] = 0.0f;
             dropTable.ObossWeight = SacrificeArt.instance.boss.Evaluate(dict);
             // Weights are only read when the selection is regenerated. Setting them without this
             // call would leave the previous stage's table in use.
@@ -367,7 +366,7 @@ namespace RoROverhaul
             if (Util.CheckRoll(rval))
             {
                 Debug.Log("yes I rolled into here!");
-                PickupIndex pickupIndex = ((PickupDropTable)dropTable).GenerateDrop(treasureRng);
+                PickupIndex pickupIndex = dropTable.GenerateDrop(treasureRng);
                 Debug.Log("Choice: " + pickupIndex);
                 // The table can come back empty, for example when every weight is 0. In that case
                 // nothing drops.
@@ -464,59 +463,57 @@ namespace RoROverhaul
             UnityEngine.Debug.Log("Loading Bomb Artifact Config");
     
 
-            ConfigEntry<string> formBomb1 = CustomConfigFile.Bind("BombArtifact",
+            ConfigEntry<string> formMaxBombs = CustomConfigFile.Bind("BombArtifact",
                 "MaxBombsInQueue",
                 "30",
                 "A function for number of bombs. See the functionHelper for everything about functions.");
 
-            ConfigEntry<string> formBomb2 = CustomConfigFile.Bind("BombArtifact",
+            ConfigEntry<string> formBombsPerRadius = CustomConfigFile.Bind("BombArtifact",
                 "BombsPerRadius",
                 "4",
                 "A function for number of bombs per unit radius of enemy. See the functionHelper for everything about functions.");
 
-            ConfigEntry<string> formBomb3 = CustomConfigFile.Bind("BombArtifact",
+            ConfigEntry<string> formBaseSpawnRadius = CustomConfigFile.Bind("BombArtifact",
                 "BaseSpawnRadius",
                 "3",
                 "A function for the base radius to spawn bombs in. See the functionHelper for everything about functions.");
 
-            ConfigEntry<string> formBomb4 = CustomConfigFile.Bind("BombArtifact",
+            ConfigEntry<string> formSpawnRadiusPerRadius = CustomConfigFile.Bind("BombArtifact",
                 "SpawnRadiusIncreasePerRadius",
                 "4",
                 "A function for the radius increase per unit radius of enemy to spawn bombs in. See the functionHelper for everything about functions.");
 
-            ConfigEntry<string> formBomb5 = CustomConfigFile.Bind("BombArtifact",
+            ConfigEntry<string> formDamageMult = CustomConfigFile.Bind("BombArtifact",
                 "BombDamageMult",
                 "1.5",
                 "A function for the damage multiplier for the bomb BASED ON DAMAGE DEALT DURING KILLING BLOW, OVERKILL = BAD D:. See the functionHelper for everything about functions.");
 
 
-            ConfigEntry<string> formBomb6 = CustomConfigFile.Bind("BombArtifact",
+            ConfigEntry<string> formBlastRadius = CustomConfigFile.Bind("BombArtifact",
                 "BombBlastRadius",
                 "7",
                 "A function for the blast radius of the bombs. See the functionHelper for everything about functions.");
 
-            ConfigEntry<string> formBomb7 = CustomConfigFile.Bind("BombArtifact",
+            ConfigEntry<string> formMaxDistance = CustomConfigFile.Bind("BombArtifact",
                 "BombMaxDistance",
                 "60",
                 "A function for the maximum distance the bomb can travel before dying. See the functionHelper for everything about functions.");
 
-            ConfigEntry<string> formBomb8 = CustomConfigFile.Bind("BombArtifact",
+            ConfigEntry<string> formFuseTime = CustomConfigFile.Bind("BombArtifact",
                 "BombFuseTime",
                 "8",
                 "A function for the maximum time the bomb is alive before detonating. See the functionHelper for everything about functions.");
 
 
 
-            // The config entries are not in field order. formBomb4 feeds the per-radius spawn
-            // radius and formBomb5 feeds damage, matching their keys rather than their numbers.
-            BmaxBombs = Sacrifice2.FormulaParser.parse(formBomb1.Value) ?? Sacrifice2.FormulaParser.parse("30");
-            Bebpr = Sacrifice2.FormulaParser.parse(formBomb2.Value) ?? Sacrifice2.FormulaParser.parse("4");
-            BspawnRad = Sacrifice2.FormulaParser.parse(formBomb3.Value) ?? Sacrifice2.FormulaParser.parse("3");
-            Bdmg = Sacrifice2.FormulaParser.parse(formBomb5.Value) ?? Sacrifice2.FormulaParser.parse("1.5");
-            BBR = Sacrifice2.FormulaParser.parse(formBomb6.Value) ?? Sacrifice2.FormulaParser.parse("7");
-            BspawnRadPerRad = Sacrifice2.FormulaParser.parse(formBomb4.Value) ?? Sacrifice2.FormulaParser.parse("4");
-            BmaxFall = Sacrifice2.FormulaParser.parse(formBomb7.Value) ?? Sacrifice2.FormulaParser.parse("60");
-            Bfuse = Sacrifice2.FormulaParser.parse(formBomb8.Value) ?? Sacrifice2.FormulaParser.parse("8");
+            BmaxBombs = Sacrifice2.FormulaParser.parse(formMaxBombs.Value) ?? Sacrifice2.FormulaParser.parse("30");
+            BbombsPerRadius = Sacrifice2.FormulaParser.parse(formBombsPerRadius.Value) ?? Sacrifice2.FormulaParser.parse("4");
+            BspawnRad = Sacrifice2.FormulaParser.parse(formBaseSpawnRadius.Value) ?? Sacrifice2.FormulaParser.parse("3");
+            Bdmg = Sacrifice2.FormulaParser.parse(formDamageMult.Value) ?? Sacrifice2.FormulaParser.parse("1.5");
+            BblastRadius = Sacrifice2.FormulaParser.parse(formBlastRadius.Value) ?? Sacrifice2.FormulaParser.parse("7");
+            BspawnRadPerRad = Sacrifice2.FormulaParser.parse(formSpawnRadiusPerRadius.Value) ?? Sacrifice2.FormulaParser.parse("4");
+            BmaxFall = Sacrifice2.FormulaParser.parse(formMaxDistance.Value) ?? Sacrifice2.FormulaParser.parse("60");
+            Bfuse = Sacrifice2.FormulaParser.parse(formFuseTime.Value) ?? Sacrifice2.FormulaParser.parse("8");
         }
 
         private void SwarmConfig()
@@ -1024,20 +1021,20 @@ namespace RoROverhaul
             // right here if either name is absent.
             this.TeleporterCharging = System.Type.GetType("RoR2.TeleporterInteraction+ChargingState, Assembly-CSharp", true, true);
             this.DirectorMoneyWave = System.Type.GetType("RoR2.CombatDirector+DirectorMoneyWave, Assembly-CSharp", true, true);
-            MethodInfo TeleProcessFixedFromInBase = this.TeleporterCharging.GetMethod("TrySpawnTitanGoldServer", BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.NonPublic);
-            if (TeleProcessFixedFromInBase == null)
+            MethodInfo trySpawnTitanGold = this.TeleporterCharging.GetMethod("TrySpawnTitanGoldServer", BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.NonPublic);
+            if (trySpawnTitanGold == null)
             {
                 UnityEngine.Debug.LogWarning("Could not find orignal method!!!");
             }
             // Patch_03's hooks are found by reflection as non-public statics. A failed lookup is
             // only logged, and harmony.Patch then receives the null.
-            MethodInfo TeleProcessFixSucceedPrefix = typeof(Patch_03).GetMethod("Prefix", BindingFlags.IgnoreCase | BindingFlags.Static | BindingFlags.NonPublic);
-            MethodInfo TeleProcessFixSucceedPostfix = typeof(Patch_03).GetMethod("Postfix", BindingFlags.IgnoreCase | BindingFlags.Static | BindingFlags.NonPublic);
-            if (TeleProcessFixSucceedPrefix == null)
+            MethodInfo titanGoldPrefix = typeof(Patch_03).GetMethod("Prefix", BindingFlags.IgnoreCase | BindingFlags.Static | BindingFlags.NonPublic);
+            MethodInfo titanGoldPostfix = typeof(Patch_03).GetMethod("Postfix", BindingFlags.IgnoreCase | BindingFlags.Static | BindingFlags.NonPublic);
+            if (titanGoldPrefix == null)
             {
                 UnityEngine.Debug.LogWarning("Pre not found!");
             }
-            if (TeleProcessFixSucceedPostfix == null)
+            if (titanGoldPostfix == null)
             {
                 UnityEngine.Debug.LogWarning("Post not found!");
             }
@@ -1053,9 +1050,9 @@ namespace RoROverhaul
 
             var harmony = new Harmony("com.lansazo.plugins.sacrificeart");
 
-            harmony.Patch(TeleProcessFixedFromInBase,
-                new HarmonyMethod(TeleProcessFixSucceedPrefix),
-                new HarmonyMethod(TeleProcessFixSucceedPostfix));
+            harmony.Patch(trySpawnTitanGold,
+                new HarmonyMethod(titanGoldPrefix),
+                new HarmonyMethod(titanGoldPostfix));
             harmony.PatchAll();
 
             // The config is loaded once at startup so every formula exists before the first run.
@@ -1080,25 +1077,25 @@ namespace RoROverhaul
         private void CharacterBody_RecalculateStats(On.RoR2.CharacterBody.orig_RecalculateStats orig, CharacterBody self)
         {
             orig.Invoke(self);
-            float EE = self.GetPropertyValue<float>("damage");
+            float damage = self.GetPropertyValue<float>("damage");
             if (self.inventory && self.inventory.GetItemCount(CutDamage) > 0)
             {
                 // Each DamageCut stack halves damage. Three stacks divide it by 2^3 = 8.
-                EE = EE / Mathf.Pow(2, self.inventory.GetItemCount(CutDamage));
+                damage = damage / Mathf.Pow(2, self.inventory.GetItemCount(CutDamage));
             }
-            self.SetPropertyValue<float>("damage", EE);
+            self.SetPropertyValue<float>("damage", damage);
 
-            float EF = self.GetPropertyValue<float>("armor");
+            float armor = self.GetPropertyValue<float>("armor");
 
             // One CommandResist stack is used up per recalculation. Each grant adds the armor
             // formula's value to a single recalculation only, and the formula sees "b" as 0.
             if (self.inventory && self.inventory.GetItemCount(commandResist) > 0)
             {
                 dd1["b"] = 0.0f;
-                EF += (float) damageReductionAmt.Evaluate(dd1);
+                armor += damageReductionAmt.Evaluate(dd1);
                 self.inventory.RemoveItem(commandResist, 1);
             }
-            self.SetPropertyValue<float>("armor", EF);
+            self.SetPropertyValue<float>("armor", armor);
         }
 
         /// <summary>
@@ -1125,26 +1122,26 @@ namespace RoROverhaul
         /// </summary>
         public void SpawnBombs(BombRequest bombRequest, float groundY)
         {
-            Vector3 url = bombRequest.spawnPosition;
-            if (url.y < groundY + 4.0f)
+            Vector3 spawnPosition = bombRequest.spawnPosition;
+            if (spawnPosition.y < groundY + 4.0f)
             {
-                url.y = groundY + 4.0f;
+                spawnPosition.y = groundY + 4.0f;
             }
-            Vector3 origin2 = bombRequest.raycastOrigin;
-            origin2.y = groundY;
+            Vector3 bouncePosition = bombRequest.raycastOrigin;
+            bouncePosition.y = groundY;
 
             Dictionary<String, float> dict = getDictionary();
 
-            GameObject bombGameObject = UnityEngine.Object.Instantiate<GameObject>(bombPrefab, url, UnityEngine.Random.rotation);
-            SpiteBombController spit = bombGameObject.GetComponent<SpiteBombController>();
+            GameObject bombGameObject = UnityEngine.Object.Instantiate<GameObject>(bombPrefab, spawnPosition, UnityEngine.Random.rotation);
+            SpiteBombController spiteBomb = bombGameObject.GetComponent<SpiteBombController>();
 
-            DelayBlast delayBlast = spit.delayBlast;
+            DelayBlast delayBlast = spiteBomb.delayBlast;
             TeamFilter teamFilter = bombGameObject.GetComponent<TeamFilter>();
-            spit.bouncePosition = origin2;
-            spit.initialVelocityY = bombRequest.velocityY;
+            spiteBomb.bouncePosition = bouncePosition;
+            spiteBomb.initialVelocityY = bombRequest.velocityY;
            
          
-            delayBlast.position = url;
+            delayBlast.position = spawnPosition;
             delayBlast.baseDamage = bombRequest.bombBaseDamage;
             delayBlast.baseForce = 2300f;
             delayBlast.attacker = bombRequest.attacker;
@@ -1152,7 +1149,7 @@ namespace RoROverhaul
             // Blast radius and fuse come from formulas seeded with the defaults 7 and 8. Crit is
             // off and there is no falloff, so the whole radius takes full damage.
             dict["b"] = 7f;
-            delayBlast.radius = BBR.Evaluate(dict);
+            delayBlast.radius = BblastRadius.Evaluate(dict);
             delayBlast.crit = false;
             delayBlast.procCoefficient = 0.75f;
             dict["b"] = 8f;
@@ -1204,19 +1201,19 @@ namespace RoROverhaul
 
                 Dictionary<String, float> dict = getDictionary();
                 dict["b"] = 30f;
-                int numBombs = Mathf.RoundToInt(Mathf.Max(0f, (float) BmaxBombs.Evaluate(dict))); //30
+                int numBombs = Mathf.RoundToInt(Mathf.Max(0f, BmaxBombs.Evaluate(dict))); //30
                
                 dict["b"] = 4f;
-                float numExtraBombsPerRadius = (float) Bebpr.Evaluate(dict); //4
+                float numExtraBombsPerRadius = BbombsPerRadius.Evaluate(dict); //4
                 // The count scales with body size but is capped by the max formula. A radius of 2
                 // with 4 per radius gives ceil(8) = 8, and a radius of 10 gives 40, capped at 30.
                 int spawnNum = Mathf.Min(numBombs, Mathf.CeilToInt(attacker.bestFitRadius * numExtraBombsPerRadius));
                 for (int i = 0; i < spawnNum; i++)
                 {
                     dict["b"] = 3f;
-                    float o1 = (float)BspawnRad.Evaluate(dict); //3
+                    float o1 = BspawnRad.Evaluate(dict); //3
                     dict["b"] = 4f;
-                    float o2 = (float)BspawnRadPerRad.Evaluate(dict); //4
+                    float o2 = BspawnRadPerRad.Evaluate(dict); //4
 
 
                     // Each bomb gets an independent random offset inside a sphere of radius base +
@@ -1230,7 +1227,7 @@ namespace RoROverhaul
                     {
                         spawnPosition = corePos,
                         raycastOrigin = corePos + insideSphere,
-                        bombBaseDamage = attacker.damage * (float) Bdmg.Evaluate(dict),
+                        bombBaseDamage = attacker.damage * Bdmg.Evaluate(dict),
                         attacker = attacker.gameObject,
                         teamIndex = dr.victimTeamIndex,
                         velocityY = UnityEngine.Random.Range(5.0f, 25.0f)
@@ -1239,17 +1236,13 @@ namespace RoROverhaul
                 }
             }
 
-        public SacrificeArt()
-        {
-        }
-
         /// <summary>
         /// Adjusts a doppelganger copied from a player. It randomizes part of the items, scales the
         /// item count, then applies the stat cuts and reward scaling.
         /// </summary>
         public void CreateDoppelganger(CharacterMaster chr)
         {
-            if (!chr || (UnityEngine.Object) chr?.inventory == null)
+            if (!chr || chr?.inventory == null)
             {
                 return;
             }
@@ -1258,8 +1251,6 @@ namespace RoROverhaul
             chr.inventory.RemoveItem(ItemIndex.ArtifactKey, 1);
 
             int[] itemStacks = chr.inventory.GetFieldValue<int[]>("itemStacks");
-            int[] itemRemovalStacks = new int[itemStacks.Length];
-            itemRemovalStacks.Initialize();
 
             int sum = itemStacks.Sum();
             Dictionary<String, float> dict = getDictionary();
@@ -1268,7 +1259,7 @@ namespace RoROverhaul
                 dict["b"] = 0.0f;
                 // RandomizedAmount is a percent clamped to 0..100. With 10 items and 35,
                 // floor(3.5) = 3 single items are swapped for random ones.
-                var percent = sum * Mathf.Min(1f, Mathf.Max(0f, (float) invasionRandPerc.Evaluate(dict) / 100f));
+                var percent = sum * Mathf.Min(1f, Mathf.Max(0f, invasionRandPerc.Evaluate(dict) / 100f));
                 var count = Mathf.FloorToInt(percent);
 
                 if (count > 0 && count != sum)
@@ -1281,9 +1272,8 @@ namespace RoROverhaul
                     {
                         indicesToRemove[i] = i;
                     }
-                    var totalcount = sum;
                     System.Random rnd = new System.Random();
-                    for (int i = count; i < totalcount; i++)
+                    for (int i = count; i < sum; i++)
                     {
                         int j = rnd.Next(0, i + 1); // 0 <= j <= i
                         if (j < count)
@@ -1294,15 +1284,15 @@ namespace RoROverhaul
                     // Once sorted, the positions can be matched in one pass. Each item owns the
                     // range of positions up to the running total of its stacks.
                     Array.Sort(indicesToRemove);
-                    var qqq = 0;
-                    var qqq2 = 0;
+                    var unitsSoFar = 0;
+                    var removed = 0;
                     foreach (var item in ItemCatalog.allItems)
                     {
-                        qqq += itemStacks[(int)item];
-                        while (qqq2 < count && indicesToRemove[qqq2] < qqq)
+                        unitsSoFar += itemStacks[(int)item];
+                        while (removed < count && indicesToRemove[removed] < unitsSoFar)
                         {
                             chr.inventory.RemoveItem(item, 1);
-                            qqq2++;
+                            removed++;
                         }
                     }
                 }
@@ -1324,7 +1314,7 @@ namespace RoROverhaul
 
                 // The ratio is a percent of the original sum. With 3 items, 100 gives 3 extra
                 // random items. With 4 items, -50 removes 2 and never more than the sum.
-                var percent2 = (sum / 100f) * ((float) invasionGivenRatio.Evaluate(dict));
+                var percent2 = (sum / 100f) * (invasionGivenRatio.Evaluate(dict));
                 if (percent2 < 0f)
                 {
                     count = Mathf.FloorToInt(Mathf.Clamp(-percent2, 0f, sum));
@@ -1335,9 +1325,8 @@ namespace RoROverhaul
                     {
                         indicesToRemove[i] = i;
                     }
-                    var totalcount = sum;
                     System.Random rnd = new System.Random();
-                    for (int i = count; i < totalcount; i++)
+                    for (int i = count; i < sum; i++)
                     {
                         int j = rnd.Next(0, i + 1); // 0 <= j <= i
                         if (j < count)
@@ -1346,15 +1335,15 @@ namespace RoROverhaul
                         }
                     }
                     Array.Sort(indicesToRemove);
-                    var qqq = 0;
-                    var qqq2 = 0;
+                    var unitsSoFar = 0;
+                    var removed = 0;
                     foreach (var item in ItemCatalog.allItems)
                     {
-                        qqq += itemStacks[(int)item];
-                        while (qqq2 < count && indicesToRemove[qqq2] < qqq)
+                        unitsSoFar += itemStacks[(int)item];
+                        while (removed < count && indicesToRemove[removed] < unitsSoFar)
                         {
                             chr.inventory.RemoveItem(item, 1);
-                            qqq2++;
+                            removed++;
                         }
                     }
                     
@@ -1368,10 +1357,10 @@ namespace RoROverhaul
             }
 
             dict["b"] = 0.0f;
-            int dmgCutCount = Mathf.RoundToInt((float) invasionDmgCut.Evaluate(dict));
+            int dmgCutCount = Mathf.RoundToInt(invasionDmgCut.Evaluate(dict));
 
             dict["b"] = 0.0f;
-            int hpCutCount = Mathf.RoundToInt((float) invasionHPCut.Evaluate(dict));
+            int hpCutCount = Mathf.RoundToInt(invasionHPCut.Evaluate(dict));
             // A count of 0 goes to the boost branch and grants nothing. Negative counts grant
             // boosts equal to their size.
             if (dmgCutCount > 0)
@@ -1387,9 +1376,9 @@ namespace RoROverhaul
             DeathRewards deathReward = chr.GetBodyObject()?.GetComponent<DeathRewards>();
 
             dict["b"] = 0.0f;
-            float expCutCount = (float) invasionExpCut.Evaluate(dict);
+            float expCutCount = invasionExpCut.Evaluate(dict);
 
-            float goldCutCount = (float) invasionGoldCut.Evaluate(dict);
+            float goldCutCount = invasionGoldCut.Evaluate(dict);
             if (deathReward)
             {
                 // The same 2^(-n) scaling as swarm enemies: gold 40 with n = 2 becomes 10.
@@ -1414,7 +1403,7 @@ namespace RoROverhaul
                 dict["b"] = 600.0f - val;
                 // The delay is floored at 1 second, so a zero or negative formula cannot schedule
                 // an invasion at the current moment and fire it every call.
-                this.nextInvasionTime = val + Mathf.Max(1f, (float) invasionDelta.Evaluate(dict));
+                this.nextInvasionTime = val + Mathf.Max(1f, invasionDelta.Evaluate(dict));
                 this.lastInvasionTime = val;
             }
             else
@@ -1424,7 +1413,7 @@ namespace RoROverhaul
                     Dictionary<String, float> dict = getDictionary();
                     lastInvasionTime = val;
                     dict["b"] = 600.0f;
-                    this.nextInvasionTime = lastInvasionTime + Mathf.Max(1, (float) invasionDelta.Evaluate(dict));
+                    this.nextInvasionTime = lastInvasionTime + Mathf.Max(1, invasionDelta.Evaluate(dict));
                     // The timer keeps advancing even when the shadow clone artifact is off.
                     // Invasions only run while it is enabled.
                     if (RunArtifactManager.instance.IsArtifactEnabled(RoR2.RoR2Content.Artifacts.shadowCloneArtifactDef))
@@ -1432,7 +1421,7 @@ namespace RoROverhaul
                         dict["b"] = 1.0f;
                         // Capped at 100 invasions per trigger. Each one is seeded from the
                         // stopwatch value, so the invasions in one batch share that seed.
-                        var numberOfClowns = Mathf.Min(100, Mathf.RoundToInt((float) invasionAmt.Evaluate(dict)));
+                        var numberOfClowns = Mathf.Min(100, Mathf.RoundToInt(invasionAmt.Evaluate(dict)));
                         for (int i = 0; i < numberOfClowns; i++)
                         {
                             DoppelgangerInvasionManager.PerformInvasion(new Xoroshiro128Plus((ulong) (long) val));
