@@ -1196,8 +1196,8 @@ namespace RoROverhaul
                 return;
             }
 
-                CharacterBody attacker = dr.victimBody;
-                Vector3 corePos = attacker.corePosition;
+                CharacterBody victimBody = dr.victimBody;
+                Vector3 corePos = victimBody.corePosition;
 
                 Dictionary<String, float> dict = getDictionary();
                 dict["b"] = 30f;
@@ -1207,19 +1207,19 @@ namespace RoROverhaul
                 float numExtraBombsPerRadius = BbombsPerRadius.Evaluate(dict); //4
                 // The count scales with body size but is capped by the max formula. A radius of 2
                 // with 4 per radius gives ceil(8) = 8, and a radius of 10 gives 40, capped at 30.
-                int spawnNum = Mathf.Min(numBombs, Mathf.CeilToInt(attacker.bestFitRadius * numExtraBombsPerRadius));
+                int spawnNum = Mathf.Min(numBombs, Mathf.CeilToInt(victimBody.bestFitRadius * numExtraBombsPerRadius));
                 for (int i = 0; i < spawnNum; i++)
                 {
                     dict["b"] = 3f;
-                    float o1 = BspawnRad.Evaluate(dict); //3
+                    float baseRadius = BspawnRad.Evaluate(dict); //3
                     dict["b"] = 4f;
-                    float o2 = BspawnRadPerRad.Evaluate(dict); //4
+                    float radiusPerRadius = BspawnRadPerRad.Evaluate(dict); //4
 
 
                     // Each bomb gets an independent random offset inside a sphere of radius base +
                     // bodyRadius * perRadius. With the defaults and a radius of 2, that is 3 + 8 =
                     // 11.
-                    Vector3 insideSphere = UnityEngine.Random.insideUnitSphere * (o1 + attacker.bestFitRadius * o2);
+                    Vector3 insideSphere = UnityEngine.Random.insideUnitSphere * (baseRadius + victimBody.bestFitRadius * radiusPerRadius);
 
                     dict["b"] = 1.5f;
                    
@@ -1227,8 +1227,8 @@ namespace RoROverhaul
                     {
                         spawnPosition = corePos,
                         raycastOrigin = corePos + insideSphere,
-                        bombBaseDamage = attacker.damage * Bdmg.Evaluate(dict),
-                        attacker = attacker.gameObject,
+                        bombBaseDamage = victimBody.damage * Bdmg.Evaluate(dict),
+                        attacker = victimBody.gameObject,
                         teamIndex = dr.victimTeamIndex,
                         velocityY = UnityEngine.Random.Range(5.0f, 25.0f)
                     };
