@@ -308,10 +308,10 @@ namespace RoROverhaul
                 if (ConfigSpawn.itemSpawnSacrifice.ContainsKey(prefab.name))
                 {
                     Sacrifice2.EvalNode val = ConfigSpawn.itemSpawnSacrifice[prefab.name];
-                    // dd1 is the variable snapshot taken in OnPrePopulateSceneServer. This is a
+                    // sceneVariables is the snapshot taken in OnPrePopulateSceneServer. This is a
                     // static local function and cannot build one per card, so every card in a
                     // scene sees the same values, including the same "r".
-                    float EVAL = val.Evaluate(dd1);
+                    float EVAL = val.Evaluate(sceneVariables);
                     Debug.LogWarning("Spawning? " + (EVAL >= 0.5).ToString());
                     return EVAL >= 0.5;
                 }
@@ -391,10 +391,10 @@ namespace RoROverhaul
         /// A shared snapshot of the formula variables. It is rebuilt before each scene populates
         /// and read by the card filter and the armor formula.
         /// </summary>
-        private static Dictionary<String, float> dd1 = new Dictionary<String, float>();
+        private static Dictionary<String, float> sceneVariables = new Dictionary<String, float>();
         private void OnPrePopulateSceneServer(SceneDirector sceneDirector)
         {
-            dd1 = getDictionary();
+            sceneVariables = getDictionary();
             sceneDirector.interactableCredit = sceneDirector.interactableCredit;
         }
 
@@ -558,7 +558,7 @@ namespace RoROverhaul
             CustomConfigFile = new ConfigFile(Paths.ConfigPath + baseConfigPath + "evolution.cfg", true);
             UnityEngine.Debug.Log("Loading Evolution Artifact Config");
        
-            ConfigEntry<string> formador = CustomConfigFile.Bind("EvolutionArtifact",
+            ConfigEntry<string> formNumberOfItems = CustomConfigFile.Bind("EvolutionArtifact",
                 "NumberOfItems",
                 "n",
                 "A custom drop function. See functionHelper for everything. n stands for stage number.");
@@ -596,7 +596,7 @@ namespace RoROverhaul
                 "A custom drop function. See functionHelper for everything. n stands for stage number. The number of items to give when the multiple items is rolled.");
 
 
-            MIAmount = Sacrifice2.FormulaParser.parse(formador.Value) ?? Sacrifice2.FormulaParser.parse("n");
+            MIAmount = Sacrifice2.FormulaParser.parse(formNumberOfItems.Value) ?? Sacrifice2.FormulaParser.parse("n");
             MIChance1 = Sacrifice2.FormulaParser.parse(formRan1.Value) ?? Sacrifice2.FormulaParser.parse("0.8");
             MIChance2 = Sacrifice2.FormulaParser.parse(formRan2.Value) ?? Sacrifice2.FormulaParser.parse("0.2");
             MIChance3 = Sacrifice2.FormulaParser.parse(formRan3.Value) ?? Sacrifice2.FormulaParser.parse("0.01");
@@ -625,7 +625,7 @@ namespace RoROverhaul
             UnityEngine.Debug.Log("Loading Sacrifice Artifact Config");
 
 
-            ConfigEntry<string> formCHANGE = CustomConfigFile.Bind("Sacrifice",
+            ConfigEntry<string> formDropChance = CustomConfigFile.Bind("Sacrifice",
                 "DropChance",
                 "b * LOG((x/cd) + 1)(2)",
                 "A custom drop function. See functionHelper for everything. Special parameter: x (experience from enemy)");
@@ -668,7 +668,7 @@ namespace RoROverhaul
             lunar = Sacrifice2.FormulaParser.parse(formRan4.Value);
             equip = Sacrifice2.FormulaParser.parse(formRan5.Value);
             boss = Sacrifice2.FormulaParser.parse(formRan6.Value);
-            LoadSacrificeFormula(formCHANGE.Value);
+            LoadSacrificeFormula(formDropChance.Value);
         }
         private void GenConfig()
         {
@@ -1091,8 +1091,8 @@ namespace RoROverhaul
             // formula's value to a single recalculation only, and the formula sees "b" as 0.
             if (self.inventory && self.inventory.GetItemCount(commandResist) > 0)
             {
-                dd1["b"] = 0.0f;
-                armor += damageReductionAmt.Evaluate(dd1);
+                sceneVariables["b"] = 0.0f;
+                armor += damageReductionAmt.Evaluate(sceneVariables);
                 self.inventory.RemoveItem(commandResist, 1);
             }
             self.SetPropertyValue<float>("armor", armor);
