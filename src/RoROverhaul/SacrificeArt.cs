@@ -1314,7 +1314,7 @@ namespace RoROverhaul
 
                 // The ratio is a percent of the original sum. With 3 items, 100 gives 3 extra
                 // random items. With 4 items, -50 removes 2 and never more than the sum.
-                var percent2 = (sum / 100f) * (invasionGivenRatio.Evaluate(dict));
+                var percent2 = (sum / 100f) * invasionGivenRatio.Evaluate(dict);
                 if (percent2 < 0f)
                 {
                     count = Mathf.FloorToInt(Mathf.Clamp(-percent2, 0f, sum));
